@@ -45,13 +45,6 @@ internal class Noppenbord_Standard_V2021
 			if (proxyWriteTime < templateWriteTime)
 				rebuild = true;
 		}
-		else
-		{
-			// With an existing proxy but no template there is nothing to compare against or
-			// rebuild from, so the method returns before loading and every forwarding method then
-			// finds its MethodInfo null.
-			return;
-		}
 
 		if (rebuild)
 		{

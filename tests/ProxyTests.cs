@@ -66,6 +66,14 @@ namespace Subassembly.Tests
 		}
 
 		[Fact]
+		public void BuiltProxyIsLoadedWithoutTemplate()
+		{
+			RunHost();
+			File.Delete(Template);
+			Assert.Equal(FourLines, RunHost().Output);
+		}
+
+		[Fact]
 		public void TemplateThatDoesNotCompileFailsAndRemovesOldProxy()
 		{
 			RunHost();
