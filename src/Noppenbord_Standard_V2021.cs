@@ -71,11 +71,9 @@ internal class Noppenbord_Standard_V2021
 	{
 		try
 		{
-			// Any load or lookup failure is swallowed here, leaving the cached fields null, so
-			// later calls to Draw or the Get methods fail with a null reference.
+			// Any load or lookup failure escapes the static constructor with its cause.
 			Assembly proxyAssembly = Assembly.LoadFrom(dllFile);
-			// Passing true makes GetType throw instead of returning null when the type is absent,
-			// which the catch below absorbs.
+			// Passing true makes GetType throw instead of returning null when the type is absent.
 			Type proxyType = proxyAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.Noppenbord_Standard_V2021", true);
 			_DrawMethod = proxyType.GetMethod("Draw");
 			_GetLogicalNamesMethod = proxyType.GetMethod("GetLogicalNames");
@@ -83,8 +81,9 @@ internal class Noppenbord_Standard_V2021
 			_GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
 			_subassemblyProxy = Activator.CreateInstance(proxyType);
 		}
-		catch (Exception)
+		catch (Exception exception)
 		{
+			throw new ApplicationException("Failed to load proxy assembly!", exception);
 		}
 	}
 
