@@ -89,8 +89,8 @@ internal class Noppenbord_Standard_V2021
 
 	private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
 	{
-		// The third argument requests in-memory generation, yet the output path still names the
-		// file that is loaded afterwards.
+		// The third argument asks for debug information; the output path names the file that is
+		// loaded afterwards.
 		CompilerParameters parameters = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
 		parameters.GenerateExecutable = false;
 
